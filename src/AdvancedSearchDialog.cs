@@ -1,0 +1,109 @@
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace CalraLix
+{
+    /// <summary>
+    /// Interaction logic for AdvancedSearchDialog.xaml
+    /// </summary>
+    public partial class AdvancedSearchDialog : AURDialog
+    {
+        public AdvancedSearchDialog()
+        {
+            InitializeComponent();
+        }
+
+        private void AURDialog_Loaded(object sender, RoutedEventArgs e)
+        {
+            using (AURContext db = new AURContext())
+            {
+                // ToList runs the query while the context is still open, so the combo never reads
+                // from a disposed context. Distinct compares the projected Name, so each category
+                // appears once.
+                var items = (from p in db.Patients
+                             select new { Name = p.LastCategory }).Distinct().OrderBy(c => c.Name).ToList();
+                comboCategory.ItemsSource = items;
+            }
+        }
+
+        public TwinCheck Gender
+        {
+            get
+            {
+                // Checking both boxes gives Both rather than the first match, so the order of
+                // these tests matters.
+                if (checkMale.IsChecked == true && checkFemale.IsChecked == true)
+                    return TwinCheck.Both;
+                if (checkMale.IsChecked == true)
+                    return TwinCheck.First;
+                if (checkFemale.IsChecked == true)
+                    return TwinCheck.Second;
+                return TwinCheck.None;
+            }
+        }
+
+        private void FindButton_Click(object sender, RoutedEventArgs e)
+        {
+            // Разрешить поиск, если есть какое-либо значение.
+            AdvancedSearchArgs args = new AdvancedSearchArgs(this);
+            // The button state is checked again here; with no value entered, the dialog stays
+            // open.
+            if (!args.IsEmpty())
+                this.Accept();
+        }
+
+        private void CancelButton_Click(object sender, RoutedEventArgs e)
+        {
+            this.Reject();
+        }
+
+        private void ControlsChanged()
+        {
+            // Если ни одно из полей не заполнено, отключить кнопку "Найти".
+            AdvancedSearchArgs args = new AdvancedSearchArgs(this);
+            // Every field handler routes here, so the button tracks the fields as they are edited.
+            buttonFind.IsEnabled = !args.IsEmpty();
+        }
+
+        public void Reset()
+        {
+            textName.Clear();
+            datebox1.Clear();
+            textPostCode.Clear();
+            // Index -1 clears the selection and raises SelectionChanged, which re-runs the Find
+            // check just like clearing the text boxes does.
+            comboCategory.SelectedIndex = -1;
+            checkMale.IsChecked = false;
+            checkFemale.IsChecked = false;
+            // Focus returns to the name field so typing can start again after a clear.
+            System.Windows.Input.FocusManager.SetFocusedElement(this, this.textName);
+        }
+
+
+        #region UI event handlers
+
+        private void Reset_Click(object sender, RoutedEventArgs e)
+        {
+            Reset();
+        }
+
+        private void textbox_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            ControlsChanged();
+        }
+
+        private void comboCategory_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ControlsChanged();
+        }
+
+        private void check_Changed(object sender, RoutedEventArgs e)
+        {
+            ControlsChanged();
+        }
+
+        #endregion
+
+    }
+}
