@@ -106,4 +106,42 @@ namespace CalraLix
         #endregion
 
     }
+    /// <summary>
+    /// The advanced search criteria as the dialog holds them; the date of birth is typed as
+    /// dd/MM/yyyy and each of its parts may be left out.
+    /// </summary>
+    public class AdvancedSearchArgs
+    {
+        public AdvancedSearchArgs(AdvancedSearchDialog dlg)
+        {
+            Name = dlg.textName.Text.Trim();
+            string[] date = dlg.datebox1.UnmaskedText.Split('/');
+            DayOfBirth = DatePart(date, 0);
+            MonthOfBirth = DatePart(date, 1);
+            YearOfBirth = DatePart(date, 2);
+            Category = dlg.comboCategory.SelectedIndex < 0 ? "" : dlg.comboCategory.Text;
+            PostCode = dlg.textPostCode.Text.Trim();
+            Gender = dlg.Gender == TwinCheck.First ? Gender.Male : dlg.Gender == TwinCheck.Second ? Gender.Female : Gender.Unknown;
+        }
+
+        public string Name { get; private set; }
+        public int? DayOfBirth { get; private set; }
+        public int? MonthOfBirth { get; private set; }
+        public int? YearOfBirth { get; private set; }
+        public string Category { get; private set; }
+        public string PostCode { get; private set; }
+        public Gender Gender { get; private set; }
+
+        public bool IsEmpty()
+        {
+            return string.IsNullOrEmpty(Name) && !DayOfBirth.HasValue && !MonthOfBirth.HasValue && !YearOfBirth.HasValue
+                && string.IsNullOrEmpty(Category) && string.IsNullOrEmpty(PostCode) && Gender == Gender.Unknown;
+        }
+
+        private static int? DatePart(string[] parts, int index)
+        {
+            int value;
+            return index < parts.Length && int.TryParse(parts[index].Trim(), out value) ? value : (int?)null;
+        }
+    }
 }

@@ -185,4 +185,11 @@ namespace CalraLix
         Second,
         Both
     }
+
+    public enum Gender
+    {
+        Unknown,
+        Male,
+        Female
+    }
 }

@@ -167,6 +167,12 @@ namespace CalraLix
             DevID = new Guid(ReadDeviceID());
             Logger.Info("Device ID: " + DevID);
 
+            // A new device gets its database from the first-start script, at the newest schema.
+            if (!File.Exists(Path.Combine(AppDataPath, "aur.sqlite3")))
+            {
+                ExecuteScript(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "aur.sql"));
+            }
+
             // Report the SQLite version too...
             try
             {

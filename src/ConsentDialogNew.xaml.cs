@@ -221,7 +221,7 @@ namespace CalraLix
                 MessageDialogButtons.OkCancel);
 
             // Closes only on OK. Cancel leaves the form and its entries as they are.
-            if (btn == MessageDialogResult.Ok)
+            if (btn == MessageDialogResult.OK)
                 this.Reject();
         }
 

@@ -640,7 +640,7 @@ namespace CalraLix
                             // CountTotal as the new day total.
                             if (aur.LocationID != null && aur.LocationID > 0 && !aur.Location.Equals("Patients Home", StringComparison.OrdinalIgnoreCase))
                             {
-                                db.AddOrUpdate(new AURLocationHistory { LocationID = (long)aur.LocationID, Date = DateTime.Today, Count = aur.CountTotal });
+                                db.AURLocationHistories.AddOrUpdate(new AURLocationHistory { LocationID = (long)aur.LocationID, Date = DateTime.Today, Count = aur.CountTotal });
                             }
                             // The new nurse signature is persisted only when strokes were
                             // collected this session.

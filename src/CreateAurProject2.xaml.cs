@@ -884,7 +884,7 @@ namespace CalraLix
                             // so the next review there that day adds to it. It is dated today
                             // rather than the review date, while ReadAUR looks it up by the review
                             // date.
-                            context.AddOrUpdate(new AURLocationHistory { LocationID = aur.LocationID.Value, Date = DateTime.Today, Count = aur.CountTotal });
+                            context.AURLocationHistories.AddOrUpdate(new AURLocationHistory { LocationID = aur.LocationID.Value, Date = DateTime.Today, Count = aur.CountTotal });
                         }
 
 

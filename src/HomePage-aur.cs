@@ -1,14 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Linq.Dynamic;
 using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using CalraLix.Tornedex;
-using CalraLix.Printing;
 
 namespace CalraLix
 {

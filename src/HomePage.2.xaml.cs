@@ -20,7 +20,7 @@ namespace CalraLix
     /// <summary>
     /// Interaction logic for HomePage.xaml
     /// </summary>
-    public partial class HomePage : CYLEMEXPage
+    public partial class HomePage : AURPage
     {
         /// <summary>
         /// Outcome of a sync call. Count is the position or number reported, and StepCount is the
@@ -142,7 +142,7 @@ namespace CalraLix
 
 					bool bFirstSync = false;
 
-					using (CYLEMEXContext db = new CYLEMEXContext())
+					using (AURContext db = new AURContext())
 					{
 						Project project = db.Projects.Where(x => x.ID == App.CurrentUser.ProjectID).FirstOrDefault();
 

@@ -1,4 +1,3 @@
-using CalraLix.Entities;
 using System;
 using System.Data.Entity.Migrations;
 using System.Linq;

@@ -1,4 +1,3 @@
-using AURLibrary;
 using System;
 using System.Linq;
 using System.Security.Cryptography;

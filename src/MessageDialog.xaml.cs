@@ -42,36 +42,36 @@ namespace CalraLix
         /// <summary>
         /// Modeless variants return at once and give the caller no result.
         /// </summary>
-        public static void Information(string Title, string Message, string Details, MessageDialogButtons Buttons = MessageDialogButtons.OK)
+        public static void Information(string Title, string Message, string Details = "", MessageDialogButtons Buttons = MessageDialogButtons.OK)
         {
             ShowModelessDialog(Title, Message, Details, Buttons, MessageDialogImage.Information);
         }
-        public static async Task<MessageDialogResult> InformationAsync(string Title, string Message, string Details, MessageDialogButtons Buttons = MessageDialogButtons.OK)
+        public static async Task<MessageDialogResult> InformationAsync(string Title, string Message, string Details = "", MessageDialogButtons Buttons = MessageDialogButtons.OK)
         {
             return await ShowModalDialogAsync(Title, Message, Details, Buttons, MessageDialogImage.Information);
         }
-        public static void Warning(string Title, string Message, string Details, MessageDialogButtons Buttons = MessageDialogButtons.OK)
+        public static void Warning(string Title, string Message, string Details = "", MessageDialogButtons Buttons = MessageDialogButtons.OK)
         {
             ShowModelessDialog(Title, Message, Details, Buttons, MessageDialogImage.Warning);
         }
-        public static async Task<MessageDialogResult> WarningAsync(string Title, string Message, string Details, MessageDialogButtons Buttons = MessageDialogButtons.OK)
+        public static async Task<MessageDialogResult> WarningAsync(string Title, string Message, string Details = "", MessageDialogButtons Buttons = MessageDialogButtons.OK)
         {
             return await ShowModalDialogAsync(Title, Message, Details, Buttons, MessageDialogImage.Warning);
         }
-        public static void Error(string Title, string Message, string Details, MessageDialogButtons Buttons = MessageDialogButtons.OK)
+        public static void Error(string Title, string Message, string Details = "", MessageDialogButtons Buttons = MessageDialogButtons.OK)
         {
             ShowModelessDialog(Title, Message, Details, Buttons, MessageDialogImage.Error);
         }
-        public static async Task<MessageDialogResult> ErrorAsync(string Title, string Message, string Details, MessageDialogButtons Buttons = MessageDialogButtons.OK)
+        public static async Task<MessageDialogResult> ErrorAsync(string Title, string Message, string Details = "", MessageDialogButtons Buttons = MessageDialogButtons.OK)
         {
 
             return await ShowModalDialogAsync(Title, Message, Details, Buttons, MessageDialogImage.Error);
         }
-        public static void Question(string Title, string Message, string Details, MessageDialogButtons Buttons = MessageDialogButtons.OK)
+        public static void Question(string Title, string Message, string Details = "", MessageDialogButtons Buttons = MessageDialogButtons.OK)
         {
             ShowModelessDialog(Title, Message, Details, Buttons, MessageDialogImage.Question);
         }
-        public static async Task<MessageDialogResult> QuestionAsync(string Title, string Message, string Details, MessageDialogButtons Buttons = MessageDialogButtons.OK)
+        public static async Task<MessageDialogResult> QuestionAsync(string Title, string Message, string Details = "", MessageDialogButtons Buttons = MessageDialogButtons.OK)
         {
             return await ShowModalDialogAsync(Title, Message, Details, Buttons, MessageDialogImage.Question);
         }

@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 
-using AURSource;
 using System.Windows.Controls.Primitives;
 using System.Data.Entity;
 using System.ComponentModel;

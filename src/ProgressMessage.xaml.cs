@@ -8,7 +8,7 @@ namespace CalraLix
     /// Interaction logic for ProgressMessage.xaml
     /// </summary>
 
-    public partial class ProgressMessage : CYLEMEXDialog
+    public partial class ProgressMessage : AURDialog
     {
         public string Description
         {

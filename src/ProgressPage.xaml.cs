@@ -8,7 +8,7 @@ namespace CalraLix
     /// Interaction logic for ProgressPage.xaml
     /// </summary>
 
-    public partial class ProgressPage : CYLEMEXPage
+    public partial class ProgressPage : AURPage
     {
         public string Description
         {

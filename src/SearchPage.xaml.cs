@@ -49,7 +49,7 @@ namespace CalraLix
     /// <summary>
     /// Interaction logic for SearchPage.xaml
     /// </summary>
-    public partial class SearchPage : CYLEMEXPage
+    public partial class SearchPage : AURPage
     {
         #region Fields
 
@@ -127,7 +127,7 @@ namespace CalraLix
                 // there, so the context is disposed before the results are touched.
                 await Task.Factory.StartNew(() =>
                 {
-                    using (MudCatDbContext context = new MudCatDbContext())
+                    using (AURContext context = new AURContext())
                     {
                         patients = (from p in context.Patients
                                     where
@@ -143,12 +143,12 @@ namespace CalraLix
                                         FirstName = p.FirstName,
                                         LastName = p.LastName,
                                         DateOfBirth = p.DateOfBirth,
-                                        Hospital = p.Hospital,
-                                        Category = p.Category,
+                                        Hospital = p.HospitalNumber,
+                                        Category = p.LastCategory,
                                         Address = p.Address,
                                         PostCode = p.PostCode,
                                         PhoneNumber = p.PhoneNumber,
-                                        LastReview = p.LastReview,
+                                        LastReview = p.AURs.Max(a => (DateTime?)a.ReviewDate),
                                         UserID = p.UserID,
                                         ModifiedUserID = p.ModifiedUserID
                                     }).ToList();
@@ -216,14 +216,14 @@ namespace CalraLix
                 List<SearchResult> patients = null;
                 await Task.Factory.StartNew(() =>
                 {
-                    using (MudCatDbContext context = new MudCatDbContext())
+                    using (AURContext context = new AURContext())
                     {
                         patients = (from p in context.Patients
                                     where
                                         (
                                         (args.Gender == Gender.Unknown ||
-                                        (args.Gender == Gender.Male && p.Gender == (int)Gender.Male) ||
-                                        (args.Gender == Gender.Female && p.Gender == (int)Gender.Female))
+                                        (args.Gender == Gender.Male && p.Gender == true) ||
+                                        (args.Gender == Gender.Female && p.Gender == false))
                                     &&
                                         (string.IsNullOrEmpty(args.Name) ||
                                         (p.FirstName.StartsWith(args.Name) ||
@@ -245,7 +245,7 @@ namespace CalraLix
                                          )
                                         )
                                     &&
-                                    (string.IsNullOrEmpty(args.Category) || p.Category == args.Category)
+                                    (string.IsNullOrEmpty(args.Category) || p.LastCategory == args.Category)
                                     &&
                                     (string.IsNullOrEmpty(args.PostCode) || p.PostCode.StartsWith(args.PostCode))
                                     )
@@ -256,12 +256,12 @@ namespace CalraLix
                                         FirstName = p.FirstName,
                                         LastName = p.LastName,
                                         DateOfBirth = p.DateOfBirth,
-                                        Hospital = p.Hospital,
-                                        Category = p.Category,
+                                        Hospital = p.HospitalNumber,
+                                        Category = p.LastCategory,
                                         Address = p.Address,
                                         PostCode = p.PostCode,
                                         PhoneNumber = p.PhoneNumber,
-                                        LastReview = p.LastReview,
+                                        LastReview = p.AURs.Max(a => (DateTime?)a.ReviewDate),
                                         UserID = p.UserID,
                                         ModifiedUserID = p.ModifiedUserID
                                     }).ToList();

@@ -1,4 +1,3 @@
-using CalraLix.Utilities;
 using ovp;
 using System;
 using System.Globalization;
@@ -10,7 +9,7 @@ using System.Windows.Resources;
 
 namespace CalraLix
 {
-    public partial class StomaDialog : CYLEMEXDialog
+    public partial class StomaDialog : AURDialog
     {
         public StomaDialog()
         {
