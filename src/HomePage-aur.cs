@@ -15,9 +15,15 @@ namespace CalraLix
     /// </summary>
     public partial class HomePage : AURPage
     {
+        // Value rows of project 1's figures, as Recalculate_1 stores them.
+        private const long COUNT_ALL = 1;
+        private const long COUNT_UPDATED = 3;
+        private const long COUNT_CREATED_HERE = 4;
+        private const long COUNT_SYNCED_WITH = 5;
+
         /// <summary>
         /// Loads the five home-page statistics and the last sync time and writes them into the text
-        /// blocks. The statistics are read from rows 21 to 29 of the Value table; a missing row
+        /// blocks. The statistics are read from rows 1 to 9 of the Value table; a missing row
         /// leaves its count at 0. Any exception is logged and the texts keep their previous values.
         /// </summary>
         private async Task Refresh_1()
@@ -42,10 +48,10 @@ namespace CalraLix
                     {
                         using (AURContext context = new AURContext())
                         {
-                            // The ID range 21..29 holds the statistics rows, so the dictionary
-                            // never contains more than nine entries.
+                            // The ID range 1..9 holds project 1's statistics rows, so the
+                            // dictionary never contains more than nine entries.
                             var dict = context.Value
-                                .Where(x => x.ID > 20 && x.ID < 30)
+                                .Where(x => x.ID > 0 && x.ID < 10)
                                 .ToDictionary(x => x.ID, x => x.IntValue);
 
                             dict.TryGetValue(COUNT_ALL, out iCount1);
@@ -252,7 +258,7 @@ namespace CalraLix
         /// download that many patients. There is no catch, so exceptions reach the caller after the
         /// finally has reset the button.
         /// </summary>
-        private async Task Synchronize()
+        public async Task Synchronize()
         {
             if (!buttonSync.IsEnabled)
                 return;
@@ -263,7 +269,7 @@ namespace CalraLix
                 buttonSync.IsEnabled = false;
                 buttonSync.Content = "Synchronising...";
                 RaiseEvent(new RoutedEventArgs(SyncStartedEvent));
-                int count = await UploadPatients();
+                int count = await SynchronizeAsync();
                 RaiseEvent(new RoutedEventArgs(SyncUploadedEvent));
                 {
                     #region Download
@@ -272,13 +278,13 @@ namespace CalraLix
 
                     SyncResult response = new SyncResult();
                     {
-                        heartbeatResponse = await Heartbeat();
+                        heartbeatResponse = await SynchronizeWithHeartbeatMech();
                         bSuccess = heartbeatResponse.Success;
                         // A zero count from Heartbeat means there is nothing to download; the
                         // last-sync time and the page are then left unchanged.
                         if (bSuccess && heartbeatResponse.Count > 0)
                         {
-                            response = await GetPatientsByIDs(heartbeatResponse.Count);
+                            response = await SynchronizeWithSyncPatientMech(heartbeatResponse.Count);
                             bSuccess = response.Success;
                             if (bSuccess)
                             {

@@ -393,5 +393,112 @@ namespace CalraLix
 
 			return result;
         }
+
+        /// <summary>
+        /// Saves one page of downloaded patients into the user's project and moves the sync
+        /// position past them, stored as the project's Skip so that a broken sync resumes there.
+        /// Existing patients are updated; the device's own unsent AURs (AURID 0) and the notes
+        /// edited here since the last sync are kept as they are.
+        /// </summary>
+        private SyncResult SavePatientsNew(GetNodePatientsResponse response, bool bFirstSync, SyncResult result)
+        {
+            using (AURContext db = new AURContext())
+            {
+                Project project = db.Projects.Where(x => x.ID == App.CurrentUser.ProjectID).FirstOrDefault();
+                DateTime lastSync = (project != null && project.LastSync.HasValue) ? project.LastSync.Value : App.DefaultSyncDate();
+
+                foreach (Patient p in response.Patients)
+                {
+                    p.ProjectID = App.CurrentUser.ProjectID;
+
+                    // The practice is stored once, found by the server's Practice_ID.
+                    if (p.Practice != null)
+                    {
+                        Practice practice = db.Practices.Where(x => x.PracticeID == p.Practice.PracticeID).FirstOrDefault();
+                        if (practice == null)
+                        {
+                            practice = db.Practices.Add(p.Practice);
+                        }
+                        else
+                        {
+                            p.Practice.ID = practice.ID;
+                            db.Entry(practice).CurrentValues.SetValues(p.Practice);
+                        }
+                        db.SaveChanges();
+                        p.PracticeID = practice.ID;
+                    }
+
+                    Patient local = db.Patients.Where(x => x.ID == p.ID).FirstOrDefault();
+                    if (local == null)
+                    {
+                        p.SafeToRemove = !bFirstSync;
+                        db.Patients.Add(p);
+                    }
+                    else
+                    {
+                        p.Modified = local.Modified;
+                        p.SafeToRemove = local.SafeToRemove;
+                        db.Entry(local).CurrentValues.SetValues(p);
+
+                        foreach (Note n in p.Notes ?? new List<Note>())
+                        {
+                            Note ln = local.Notes.Where(x => x.NoteID == n.NoteID).FirstOrDefault();
+                            if (ln == null)
+                            {
+                                local.Notes.Add(n);
+                            }
+                            else if (!(ln.Modified > lastSync))
+                            {
+                                n.ID = ln.ID;
+                                n.PatientID = ln.PatientID;
+                                n.Modified = ln.Modified;
+                                db.Entry(ln).CurrentValues.SetValues(n);
+                            }
+                        }
+
+                        foreach (Product r in p.Products ?? new List<Product>())
+                        {
+                            Product lr = local.Products.Where(x => x.ID == r.ID).FirstOrDefault();
+                            if (lr == null)
+                            {
+                                local.Products.Add(r);
+                            }
+                            else
+                            {
+                                r.PatientID = lr.PatientID;
+                                db.Entry(lr).CurrentValues.SetValues(r);
+                            }
+                        }
+
+                        foreach (AUR a in p.AURs ?? new List<AUR>())
+                        {
+                            AUR la = local.AURs.Where(x => x.AURID == a.AURID && x.AURID != 0).FirstOrDefault();
+                            if (la == null)
+                            {
+                                local.AURs.Add(a);
+                            }
+                            else
+                            {
+                                a.ID = la.ID;
+                                a.PatientID = la.PatientID;
+                                db.Entry(la).CurrentValues.SetValues(a);
+                            }
+                        }
+                    }
+                    result.StepCount++;
+                }
+
+                result.Count += result.StepCount;
+                if (project != null)
+                {
+                    project.Skip = result.Count;
+                }
+                db.SaveChanges();
+            }
+
+            result.ServerDateTime = response.ServerDateTime;
+            result.Success = true;
+            return result;
+        }
     }
 }

@@ -32,10 +32,10 @@ namespace CalraLix
 					var proxy = MimeClientFactory.Create();
 					using (var db = new AURContext())
 					{
-						var changedNotes = db.Notes.Where(n => n.Modified > lastSync.Value);
+						var changedNotes = db.Notes.Where(n => n.Modified > (lastSync ?? n.Date));
 						var changedAURs = db.AURs.Where(a => a.AURID == 0 && !(a.Uploaded ?? false)); // AURID == 0 -> this is a new AUR record
 						var ids = changedNotes.Select(n => n.PatientID).Union(changedAURs.Select(a => a.PatientID)); // Add patients to resend ids 
-						var modifiedPatients = db.Patients.Where(p => p.Modified > lastSync.Value);
+						var modifiedPatients = db.Patients.Where(p => p.Modified > lastSync);
 						// Patients reached through several routes (notes, AURs, own changes) are
 						// sent once.
 						var patientIds = ids.Union(modifiedPatients.Select(p => p.ID)).Distinct().ToList(); // Patients marked for resending or modified

@@ -15,7 +15,7 @@ namespace CalraLix
     {
     	#region Project ID Recalculation
 
-    	async Task Refresh_2()
+    	async Task Recalculate_2()
     	{
     		int
     			iCount21 = 0,
@@ -186,14 +186,14 @@ namespace CalraLix
     		}
     	}
 
-    	async Task Recalculate()
+    	public async Task Recalculate()
     	{
     		// With no current user nothing is counted or stored.
     		if (App.CurrentUser != null)
     		{
     			if (App.CurrentUser.ProjectID == 2)
-    				await Refresh_2();
-    			else await Refresh_1();
+    				await Recalculate_2();
+    			else await Recalculate_1();
     		}
     	}
 

@@ -16,8 +16,75 @@ namespace CalraLix
     /// </summary>
     public partial class HomePage : AURPage
     {
+        public static RoutedEvent AuthRequiredEvent;
+        public static RoutedEvent SyncStartedEvent;
+        public static RoutedEvent SyncUploadedEvent;
+        public static RoutedEvent SyncFinishedEvent;
+        public static RoutedEvent SyncProgressEvent;
+
         public HomePage() : base()
         {
+            InitializeComponent();
+
+            // A routed event name can be registered only once per owner type.
+            if (AuthRequiredEvent == null)
+            {
+                AuthRequiredEvent = EventManager.RegisterRoutedEvent("AuthRequired", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(HomePage));
+                SyncStartedEvent = EventManager.RegisterRoutedEvent("SyncStarted", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(HomePage));
+                SyncUploadedEvent = EventManager.RegisterRoutedEvent("SyncUploaded", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(HomePage));
+                SyncFinishedEvent = EventManager.RegisterRoutedEvent("SyncFinished", RoutingStrategy.Bubble, typeof(FlaggedEventHandler), typeof(HomePage));
+                SyncProgressEvent = EventManager.RegisterRoutedEvent("SyncProgress", RoutingStrategy.Bubble, typeof(ProgressEventHandler), typeof(HomePage));
+            }
+        }
+
+        public event RoutedEventHandler AuthRequired
+        {
+            add { AddHandler(AuthRequiredEvent, value); }
+            remove { RemoveHandler(AuthRequiredEvent, value); }
+        }
+
+        public event RoutedEventHandler SyncStarted
+        {
+            add { AddHandler(SyncStartedEvent, value); }
+            remove { RemoveHandler(SyncStartedEvent, value); }
+        }
+
+        public event RoutedEventHandler SyncUploaded
+        {
+            add { AddHandler(SyncUploadedEvent, value); }
+            remove { RemoveHandler(SyncUploadedEvent, value); }
+        }
+
+        public event FlaggedEventHandler SyncFinished
+        {
+            add { AddHandler(SyncFinishedEvent, value); }
+            remove { RemoveHandler(SyncFinishedEvent, value); }
+        }
+
+        public event ProgressEventHandler SyncProgress
+        {
+            add { AddHandler(SyncProgressEvent, value); }
+            remove { RemoveHandler(SyncProgressEvent, value); }
+        }
+
+        /// <summary>
+        /// Shows the figures of the signed-in user's project.
+        /// </summary>
+        public async Task Refresh()
+        {
+            if (App.CurrentUser != null)
+            {
+                if (App.CurrentUser.ProjectID == 2)
+                    await Refresh_2();
+                else await Refresh_1();
+            }
+        }
+
+        private void SignatureButton_Click(object sender, RoutedEventArgs e)
+        {
+            SignatureDialog dlg = new SignatureDialog();
+            dlg.Initialize();
+            App.GetMainWindow().ShowModelessDialog(dlg);
         }
 
         #region Private Methods
@@ -145,87 +212,6 @@ namespace CalraLix
             }
         }
 
-        /// <summary>
-        /// Follows the same steps as Recalculate_1: read the last sync, count on a worker thread,
-        /// then save into statistic IDs 1, 3, 4 and 5.
-        /// </summary>
-        private async Task Recalculate_2()
-        {
-            try
-            {
-                Nullable<DateTime> LastSync = null;
-                LastSync = await App.GetLastSyncOrNull();
-                Int32 iCount21 = 0, iCount23 = 0, iCount24 = 0, iCount25 = 0;
-
-                await System.Threading.Tasks.Task.Factory.StartNew(() =>
-                {
-                    var tmStart = DateTime.Now;
-                    App.Logger.Trace($"Counting started...");
-                    using (AURContext ctx = new AURContext())
-                    {
-                        iCount21 = ctx.Patients.Where(p => p.ProjectID == 1).Count();
-
-                        // Patient with note modified after synchronized
-                        if (LastSync != null)
-                        {
-                            iCount23 = (from n in ctx.Notes
-                                        join p in ctx.Patients on n.PatientID equals p.ID
-                                        where p.ProjectID == 1 && n.Modified > LastSync.Value
-                                        select n.PatientID)
-                                        .Union(from a in ctx.AURs
-                                               join p in ctx.Patients on a.PatientID equals p.ID
-                                               where p.ProjectID == 1 && a.AURID == 0 && !(a.Uploaded == true)
-                                               select a.PatientID)
-                                        .Union(from p in ctx.Patients
-                                               where p.ProjectID == 1 && p.Modified > LastSync.Value
-                                               select p.ID).Distinct().Count();
-                        }
-                        else
-                        {
-                            iCount23 = (from n in ctx.Notes
-                                        join p in ctx.Patients on n.PatientID equals p.ID
-                                        where p.ProjectID == 1 && n.Modified > n.Date
-                                        select n.PatientID)
-                                    .Union(from a in ctx.AURs
-                                           join p in ctx.Patients on a.PatientID equals p.ID
-                                           where p.ProjectID == 1 && a.AURID == 0 && !(a.Uploaded == true)
-                                           select a.PatientID).Distinct().Count();
-                        }
-
-                        iCount24 = (from a in ctx.AURs
-                                   join p in ctx.Patients on a.PatientID equals p.ID
-                                   where p.ProjectID == 1 && a.AURID == 0 && a.NonAUR != true
-                                   select a).Count();
-
-                        iCount25 = (from a in ctx.AURs
-                                   join p in ctx.Patients on a.PatientID equals p.ID
-                                   where p.ProjectID == 1 && a.AURID == 0 && a.NonAUR != true && a.Uploaded == true
-                                   select a).Count();
-                    }
-                    var tmSpan = DateTime.Now.Subtract(tmStart);
-                    App.Logger.Trace($"Counting time: {tmSpan.ToString(@"mm\:ss\:fff")}");
-                });
-
-                using (var ctx = new AURContext())
-                {
-                    var statisticValues = new[] {
-                        new Value() { ID = 1, IntValue = iCount21 },
-                        new Value() { ID = 3, IntValue = iCount23 },
-                        new Value() { ID = 4, IntValue = iCount24 },
-                        new Value() { ID = 5, IntValue = iCount25 },
-                    };
-                    ctx.Value.AddOrUpdate(statisticValues);
-                    ctx.SaveChanges();
-                }
-
-                App.Logger.Trace($"Statistics (ProjectID = 2): {iCount21}, {iCount23}, {iCount24}, {iCount25}");
-
-            }
-            catch (Exception Ex)
-            {
-                App.Logger.Trace(Ex, "PageHome.Recalculate_2");
-            }
-        }
         #endregion Private Methods
     }
 }
