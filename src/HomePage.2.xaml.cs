@@ -406,6 +406,7 @@ namespace CalraLix
             {
                 Project project = db.Projects.Where(x => x.ID == App.CurrentUser.ProjectID).FirstOrDefault();
                 DateTime lastSync = (project != null && project.LastSync.HasValue) ? project.LastSync.Value : App.DefaultSyncDate();
+                result.StepCount = 0;
 
                 foreach (Patient p in response.Patients)
                 {
