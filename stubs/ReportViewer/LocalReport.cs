@@ -1,6 +1,6 @@
 // Stand-in for Microsoft.Reporting.WinForms (the ReportViewer package is not served here): only the
 // members the app calls. Render writes a plain one-page PDF that lists every data source's items
-// and their property values; it does not lay out the report definition.
+// and the property values that are set; it does not lay out the report definition.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -48,8 +48,12 @@ namespace Microsoft.Reporting.WinForms
                 lines.Add(source.Name);
                 foreach (var item in (source.Value as IEnumerable) ?? new object[0])
                     foreach (var property in item.GetType().GetProperties())
-                        if (property.GetIndexParameters().Length == 0)
-                            lines.Add("  " + property.Name + ": " + Text(property.GetValue(item)));
+                    {
+                        // Only the values that are set, so that a form fits its page.
+                        string value = property.GetIndexParameters().Length == 0 ? Text(property.GetValue(item)) : "";
+                        if (value.Length > 0)
+                            lines.Add("  " + property.Name + ": " + value);
+                    }
             }
 
             mimeType = "application/pdf";
