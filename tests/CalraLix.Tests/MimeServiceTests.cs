@@ -145,7 +145,7 @@ namespace CalraLix.Tests
         public void Upload_stores_notes_AURs_and_GP_and_marks_the_patient_changed()
         {
             var nurse = Nurse("nurse1");
-            DateTime before = DateTime.Now.AddSeconds(-1);
+            DateTime before = DateTime.Now;
             var notes = new List<Note> { new Note { NoteID = 0, Nurse = nurse.FullName, Text = "Seen at home", Date = DateTime.Now, Modified = DateTime.Now } };
             var aurs = new List<AUR> { new AUR { AURID = 0, ReviewDate = DateTime.Now, LocationID = 2, ReasonID = 1, FollowUpActionID = 1, File = "AUR_1002.PDF", NonAUR = false } };
             var practice = new Practice { PracticeID = 0, Address1 = "3 Station Road", Town = "York" };
