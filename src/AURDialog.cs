@@ -4,8 +4,8 @@ namespace CalraLix
 {
 	/// <summary>
 	/// Base of every dialog shown in the main window's dialog and message layers. Accept raises
-	/// Accepted for the dialog's owner and InternalAccepted for the layer; Reject raises only
-	/// InternalRejected.
+	/// InternalAccepted for the layer, which closes the dialog, and then Accepted for the dialog's
+	/// owner, which may show the next dialog; Reject raises only InternalRejected.
 	/// </summary>
 	public class AURDialog : System.Windows.Controls.UserControl
 	{
@@ -18,8 +18,8 @@ namespace CalraLix
 
 		public void Accept()
 		{
-			Accepted?.Invoke( this, new RoutedEventArgs() );
 			InternalAccepted?.Invoke( this, new RoutedEventArgs() );
+			Accepted?.Invoke( this, new RoutedEventArgs() );
 		}
 
 		public void Reject()

@@ -363,7 +363,7 @@ namespace CalraLix
                 result.SetResult(false);
             };
 
-            frameMessage.Content = dlg;
+            frameMessage.Content = lastMessage = dlg;
             return result.Task;
         }
 
@@ -372,12 +372,20 @@ namespace CalraLix
             dlg.InternalAccepted += Message_Closed;
             dlg.InternalRejected += Message_Closed;
 
-            frameMessage.Content = dlg;
+            frameMessage.Content = lastMessage = dlg;
         }
+
+        /// <summary>
+        /// The message last handed to the layer. A message that a newer one has replaced leaves the
+        /// layer as it is when it closes; frameMessage.Content is not compared, since it still
+        /// returns the old message while a navigation is pending.
+        /// </summary>
+        private AURDialog lastMessage;
 
         private void Message_Closed(object sender, EventArgs e)
         {
-            frameMessage.Content = null;
+            if (sender == lastMessage)
+                frameMessage.Content = null;
         }
 
         private void frameMessage_Navigated(object sender, NavigationEventArgs e)

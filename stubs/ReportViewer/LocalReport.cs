@@ -1,12 +1,17 @@
 // Stand-in for Microsoft.Reporting.WinForms (the ReportViewer package is not served here): only the
-// members the app calls. Render writes a plain one-page PDF that lists every data source's items
-// and the property values that are set; it does not lay out the report definition.
+// members the app calls. Render writes a plain one-page PDF with a line for each textbox of the
+// report definition, in order: a constant as it is, an expression of the form
+// ="Label: " & First(Fields!X.Value, "DS_Name") with the named data source's first item's X put in.
+// It does not lay out the report, draws no images and knows no other expressions.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
 
 namespace Microsoft.Reporting.WinForms
 {
@@ -43,30 +48,54 @@ namespace Microsoft.Reporting.WinForms
                 throw new NotSupportedException("Only PDF is rendered.");
 
             var lines = new List<string>();
-            foreach (var source in DataSources)
+            var problems = new List<Warning>();
+            foreach (var textbox in XDocument.Parse(definition).Descendants().Where(x => x.Name.LocalName == "Textbox"))
             {
-                lines.Add(source.Name);
-                foreach (var item in (source.Value as IEnumerable) ?? new object[0])
-                    foreach (var property in item.GetType().GetProperties())
-                    {
-                        // Only the values that are set, so that a form fits its page.
-                        string value = property.GetIndexParameters().Length == 0 ? Text(property.GetValue(item)) : "";
-                        if (value.Length > 0)
-                            lines.Add("  " + property.Name + ": " + value);
-                    }
+                var line = new StringBuilder();
+                foreach (var value in textbox.Descendants().Where(x => x.Name.LocalName == "Value"))
+                    line.Append(Evaluate(value.Value, problems));
+                lines.Add(line.ToString());
             }
 
             mimeType = "application/pdf";
             encoding = null;
             fileNameExtension = "pdf";
             streams = new string[0];
-            warnings = new Warning[0];
+            warnings = problems.ToArray();
             return Pdf(lines);
+        }
+
+        static readonly Regex FirstField = new Regex(@"^=""(?<label>[^""]*)""\s*&\s*First\(Fields!(?<field>\w+)\.Value,\s*""(?<source>\w+)""\)$");
+
+        /// <summary>
+        /// A constant as it is; ="Label: " & First(Fields!X.Value, "DS_Name") as the label and X of
+        /// the named data source's first item. Any other expression is left out with a warning.
+        /// </summary>
+        string Evaluate(string value, List<Warning> problems)
+        {
+            if (!value.StartsWith("="))
+                return value;
+            var match = FirstField.Match(value.Trim());
+            if (!match.Success)
+            {
+                problems.Add(new Warning { Message = "Expression not rendered: " + value });
+                return "";
+            }
+            string label = match.Groups["label"].Value, field = match.Groups["field"].Value;
+            var source = DataSources.FirstOrDefault(x => x.Name == match.Groups["source"].Value);
+            object item = source == null ? null : ((source.Value as IEnumerable) ?? new object[0]).Cast<object>().FirstOrDefault();
+            var property = item == null ? null : item.GetType().GetProperty(field);
+            if (property == null)
+            {
+                problems.Add(new Warning { Message = "No value for " + field + " in " + match.Groups["source"].Value });
+                return label;
+            }
+            return label + Text(property.GetValue(item));
         }
 
         static string Text(object value)
         {
-            string s = value == null ? "" : Convert.ToString(value, CultureInfo.InvariantCulture);
+            string s = value == null ? "" : Convert.ToString(value, CultureInfo.InvariantCulture).Replace("\r\n", " ").Replace("\n", " ");
             return s.Length > 90 ? s.Substring(0, 90) + "..." : s;
         }
 
