@@ -119,7 +119,8 @@ namespace CalraLix
             DayOfBirth = DatePart(date, 0);
             MonthOfBirth = DatePart(date, 1);
             YearOfBirth = DatePart(date, 2);
-            Category = dlg.comboCategory.SelectedIndex < 0 ? "" : dlg.comboCategory.Text;
+            // SelectedValue is already set while SelectionChanged runs; Text is not.
+            Category = dlg.comboCategory.SelectedValue as string ?? "";
             PostCode = dlg.textPostCode.Text.Trim();
             Gender = dlg.Gender == TwinCheck.First ? Gender.Male : dlg.Gender == TwinCheck.Second ? Gender.Female : Gender.Unknown;
         }

@@ -218,6 +218,9 @@ namespace CalraLix
 						do
 						{
 							result.StepCount = 0;
+							// A page that fails leaves Success false, so LastSync and Skip stay
+							// as they were and the next sync resumes at Skip.
+							result.Success = false;
 
 							// Capture the requested size before iStep is adjusted below, so the
 							// loop condition compares against what this request actually asked

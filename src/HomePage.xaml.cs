@@ -68,12 +68,13 @@ namespace CalraLix
         }
 
         /// <summary>
-        /// Shows the figures of the signed-in user's project.
+        /// Counts the figures of the signed-in user's project again and shows them.
         /// </summary>
         public async Task Refresh()
         {
             if (App.CurrentUser != null)
             {
+                await Recalculate();
                 if (App.CurrentUser.ProjectID == 2)
                     await Refresh_2();
                 else await Refresh_1();

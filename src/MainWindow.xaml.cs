@@ -645,6 +645,8 @@ namespace CalraLix
 
                 pageProgress.Description = "Reading statistics...";
                 await pageHome.Refresh();
+                // The footer was last filled before anyone logged in.
+                await Refresh();
 
                 SetPage(pageHome);
 
@@ -849,11 +851,12 @@ namespace CalraLix
         }
 
         /// <summary>
-        /// Clears the online flag and the user before showing the startup page, so nothing after
-        /// this point runs as the old user. Authenticate is not awaited.
+        /// Clears the online flag and the user and stops the sync timer before showing the startup
+        /// page, so nothing after this point runs as the old user. Authenticate is not awaited.
         /// </summary>
         private void Logout()
         {
+            timerSync.Stop();
             App.Current.IsOnline = false;
             App.CurrentUser = null;
             this.header.Visibility = Visibility.Hidden;

@@ -148,7 +148,7 @@ namespace CalraLix
                                         Address = p.Address,
                                         PostCode = p.PostCode,
                                         PhoneNumber = p.PhoneNumber,
-                                        LastReview = p.AURs.Max(a => (DateTime?)a.ReviewDate),
+                                        LastReview = p.AURs.Where(a => a.NonAUR != true).Max(a => (DateTime?)a.ReviewDate),
                                         UserID = p.UserID,
                                         ModifiedUserID = p.ModifiedUserID
                                     }).ToList();
@@ -261,7 +261,7 @@ namespace CalraLix
                                         Address = p.Address,
                                         PostCode = p.PostCode,
                                         PhoneNumber = p.PhoneNumber,
-                                        LastReview = p.AURs.Max(a => (DateTime?)a.ReviewDate),
+                                        LastReview = p.AURs.Where(a => a.NonAUR != true).Max(a => (DateTime?)a.ReviewDate),
                                         UserID = p.UserID,
                                         ModifiedUserID = p.ModifiedUserID
                                     }).ToList();
