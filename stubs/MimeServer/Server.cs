@@ -116,7 +116,9 @@ namespace MimeServer
             using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
                 envelope = XDocument.Parse(reader.ReadToEnd());
             XElement call = envelope.Root.Element(Soap + "Body").Elements().First();
-            var args = call.Elements().ToDictionary(e => e.Name.LocalName, e => e.Attribute(Xsi + "nil") != null ? null : e.Value);
+            var args = new Args();
+            foreach (var e in call.Elements())
+                args.Add(e.Name.LocalName, e.Attribute(Xsi + "nil") != null ? null : e.Value);
 
             string result = Call(op, args);
             if (result == null)
@@ -142,7 +144,7 @@ namespace MimeServer
         /// <summary>
         /// The reply text of one operation, or null for an operation the app does not call.
         /// </summary>
-        string Call(string op, Dictionary<string, string> a)
+        string Call(string op, Args a)
         {
             switch (op)
             {
@@ -194,7 +196,7 @@ namespace MimeServer
             return Json(new JArray(trust));
         }
 
-        string UploadPatient(Dictionary<string, string> a)
+        string UploadPatient(Args a)
         {
             JObject user = User(a["USERID"], a["CRED"]);
             if (user == null)
@@ -223,6 +225,19 @@ namespace MimeServer
                     bool contactOnly = aur["NONAUR"]?.Type == JTokenType.Boolean && (bool)aur["NONAUR"];
                     if (!contactOnly && aur["LOCATION"]?.Type == JTokenType.Integer)
                         uploadedAURs.Add(Tuple.Create((long)aur["LOCATION"], DateTime.Today));
+                    // The service records a review with its PDF as a note that names the file.
+                    if (!contactOnly && !string.IsNullOrEmpty((string)aur["FILE"]))
+                        notes.Add(new JObject
+                        {
+                            ["NOTEID"] = AllOf("Notes").Select(n => (long)n["NOTEID"]).DefaultIfEmpty(0).Max() + 1,
+                            ["NURSE"] = user["FullName"],
+                            ["DATE"] = aur["AURDATE"],
+                            ["LOCA"] = aur["LOCATION"],
+                            ["Reason"] = aur["REASON"],
+                            ["FollowUp"] = aur["FOLLOWUP"],
+                            ["File"] = aur["FILE"],
+                            ["NOTE"] = string.IsNullOrEmpty((string)aur["ADVICE"]) ? aur["FILE"] : aur["ADVICE"]
+                        });
                 }
                 aurs.Add(aur);
             }
@@ -253,7 +268,7 @@ namespace MimeServer
             return user == null ? Enumerable.Empty<JObject>() : patients.OfType<JObject>().Where(p => (long)p["ProjectID"] == (long)user["ProjectID"]);
         }
 
-        IEnumerable<JObject> ChangedSince(Dictionary<string, string> a)
+        IEnumerable<JObject> ChangedSince(Args a)
         {
             DateTime sid = XmlConvert.ToDateTime(a["sid"], XmlDateTimeSerializationMode.Utc);
             return ProjectPatients(User(a["userid"], a["cred"])).Where(p => changed[(long)p["PATIENTID"]] > sid);
@@ -280,6 +295,18 @@ namespace MimeServer
         static string Json(JToken token)
         {
             return JsonConvert.SerializeObject(token, new JsonSerializerSettings { DateFormatHandling = DateFormatHandling.MicrosoftDateFormat });
+        }
+
+        /// <summary>
+        /// An operation's arguments by element name; one that is not in the body reads as null, as
+        /// the generated client leaves out a null string.
+        /// </summary>
+        class Args : Dictionary<string, string>
+        {
+            public new string this[string name]
+            {
+                get { string value; return TryGetValue(name, out value) ? value : null; }
+            }
         }
 
         static string Md5(string text)

@@ -147,7 +147,8 @@ namespace CalraLix.Tests
             var nurse = Nurse("nurse1");
             DateTime before = DateTime.Now;
             var notes = new List<Note> { new Note { NoteID = 0, Nurse = nurse.FullName, Text = "Seen at home", Date = DateTime.Now, Modified = DateTime.Now } };
-            var aurs = new List<AUR> { new AUR { AURID = 0, ReviewDate = DateTime.Now, LocationID = 2, ReasonID = 1, FollowUpActionID = 1, File = "AUR_1002.PDF", NonAUR = false } };
+            var aurs = new List<AUR> { new AUR { AURID = 0, ReviewDate = DateTime.Now, LocationID = 2, ReasonID = 1, FollowUpActionID = 1, File = "AUR_1002.PDF", NonAUR = false },
+                new AUR { AURID = 0, ReviewDate = DateTime.Now, LocationID = 2, File = "", NonAUR = true } };
             var practice = new Practice { PracticeID = 0, Address1 = "3 Station Road", Town = "York" };
             // As HomePage uploads them: reviews with ISO dates, the rest in the serializer's default form.
             var iso = new DataContractJsonSerializerSettings { DateTimeFormat = new DateTimeFormat("o") };
@@ -160,16 +161,26 @@ namespace CalraLix.Tests
             var changed = Read<GetIdsPatientsForSyncResponse>(client.GetIdsPatientsForSync(AppID, DevID, nurse.Username, nurse.Credentials, before.ToUniversalTime()));
             Assert.Equal(new long[] { 1002 }, changed.PatientIDs);
             var p = Read<GetNodePatientsResponse>(client.GetNodePatientsByIds(AppID, DevID, nurse.Username, nurse.Credentials, before.ToUniversalTime(), "[1002]")).Patients.Single();
-            Assert.Equal("Seen at home", p.Notes.Single().Text);
-            Assert.NotEqual(0, p.Notes.Single().NoteID);
-            Assert.NotEqual(0, p.AURs.Single().AURID);
-            Assert.Equal(aurs[0].ReviewDate.Date, p.AURs.Single().ReviewDate.Date);
+            Assert.Equal("Seen at home", p.Notes.Single(n => n.File == null).Text);
+            // The review with a PDF comes back as a note naming the file; the contact-only one does not.
+            var review = p.Notes.Single(n => n.File != null);
+            Assert.Equal("AUR_1002.PDF", review.File);
+            Assert.Equal("AUR_1002.PDF", review.Text);
+            Assert.Equal(nurse.FullName, review.Nurse);
+            Assert.Equal(2, review.LocationID);
+            Assert.Equal(aurs[0].ReviewDate.Date, review.Date.Value.Date);
+            Assert.Equal(2, p.Notes.Select(n => n.NoteID).Where(id => id != 0).Distinct().Count());
+            Assert.Equal(2, p.AURs.Count(a => a.AURID != 0));
+            Assert.Equal(aurs[0].ReviewDate.Date, p.AURs.First().ReviewDate.Date);
             Assert.Equal("Dr Ian Reed", p.GP_Name);
             Assert.Equal("3 Station Road", p.Practice.Address1);
             Assert.NotEqual(0, p.Practice.PracticeID);
 
             var trust = Read<Trust[]>(client.TrustLocationSetUp(AppID, DevID, nurse.Username, nurse.Credentials)).Single();
             Assert.Equal(1, trust.Locations.Single(l => l.ID == 2).AURCount);
+
+            // A patient with no GP: the client leaves the null names out of the body.
+            Assert.Equal("Success", Read<UploadPatientResponse>(client.UploadPatient(AppID, DevID, nurse.Username, nurse.Credentials, DateTime.Now, 1002, null, null, null, "[]", "[]", "null")).Status);
 
             Assert.NotEqual("Success", Read<UploadPatientResponse>(client.UploadPatient(AppID, DevID, nurse.Username, nurse.Credentials, DateTime.Now, 2001, null, null, null, "[]", "[]", "null")).Status);
             Assert.NotEqual("Success", Read<UploadPatientResponse>(client.UploadPatient(AppID, DevID, nurse.Username, "wrong", DateTime.Now, 1002, null, null, null, "[]", "[]", "null")).Status);
