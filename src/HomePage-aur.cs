@@ -234,11 +234,12 @@ namespace CalraLix
                     #endregion
                 }
 
-                await Recalculate();
-
-                // The page is refreshed only while it is visible.
+                // The figures are counted again; Refresh, which counts them too, shows them only
+                // while the page is visible.
                 if (App.GetMainWindow().IsPageActive(this))
                     await Refresh();
+                else
+                    await Recalculate();
             }
             catch (Exception ex)
             {

@@ -295,11 +295,15 @@ namespace CalraLix
 								}
 							});
 
-							await this.Recalculate();
-
+							// Refresh counts the figures too; it shows them only while the page
+							// is visible.
 							if (App.GetMainWindow().IsPageActive(this))
 							{
 								await this.Refresh();
+							}
+							else
+							{
+								await this.Recalculate();
 							}
 
 							// Report progress as records processed so far out of iTotal.
