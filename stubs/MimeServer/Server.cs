@@ -210,7 +210,7 @@ namespace MimeServer
             foreach (JObject note in JArray.Parse(a["Notes"] ?? "[]"))
             {
                 if ((long)note["NOTEID"] == 0)
-                    note["NOTEID"] = AllOf("Notes").Select(n => (long)n["NOTEID"]).DefaultIfEmpty(0).Max() + 1;
+                    note["NOTEID"] = NextID("Notes", "NOTEID");
                 else
                     notes.Where(n => (long)n["NOTEID"] == (long)note["NOTEID"]).ToList().ForEach(n => n.Remove());
                 notes.Add(note);
@@ -221,7 +221,7 @@ namespace MimeServer
             {
                 if ((int)aur["AURID"] == 0)
                 {
-                    aur["AURID"] = AllOf("AUR").Select(r => (long)r["AURID"]).DefaultIfEmpty(0).Max() + 1;
+                    aur["AURID"] = NextID("AUR", "AURID");
                     bool contactOnly = aur["NONAUR"]?.Type == JTokenType.Boolean && (bool)aur["NONAUR"];
                     if (!contactOnly && aur["LOCATION"]?.Type == JTokenType.Integer)
                         uploadedAURs.Add(Tuple.Create((long)aur["LOCATION"], DateTime.Today));
@@ -229,7 +229,7 @@ namespace MimeServer
                     if (!contactOnly && !string.IsNullOrEmpty((string)aur["FILE"]))
                         notes.Add(new JObject
                         {
-                            ["NOTEID"] = AllOf("Notes").Select(n => (long)n["NOTEID"]).DefaultIfEmpty(0).Max() + 1,
+                            ["NOTEID"] = NextID("Notes", "NOTEID"),
                             ["NURSE"] = user["FullName"],
                             ["DATE"] = aur["AURDATE"],
                             ["LOCA"] = aur["LOCATION"],
@@ -277,6 +277,14 @@ namespace MimeServer
         IEnumerable<JObject> AllOf(string list)
         {
             return patients.SelectMany(p => ((JArray)p[list]).OfType<JObject>());
+        }
+
+        /// <summary>
+        /// One more than the highest ID under that key in every patient's list.
+        /// </summary>
+        long NextID(string list, string key)
+        {
+            return AllOf(list).Select(x => (long)x[key]).DefaultIfEmpty(0).Max() + 1;
         }
 
         /// <summary>
