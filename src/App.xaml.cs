@@ -232,7 +232,7 @@ namespace CalraLix
                     // 2nd try: reading registry...
                     Logger.Trace("Reading Device ID from registry...");
                     string path = string.Format("SOFTWARE\\{0}\\{1}", AppCompany, AppTitle);
-                    RegistryKey key = Registry.LocalMachine.OpenSubKey(path, true);
+                    RegistryKey key = Registry.LocalMachine.OpenSubKey(path);
                     if (key != null)
                     {
                         object val = key.GetValue("DevID");
@@ -246,10 +246,11 @@ namespace CalraLix
                         // 3rd no way: use the random value...
                         Logger.Trace("Device ID is not initialized. Genereating the new value...");
                         result = Guid.NewGuid().ToString();
-                        if (key == null)
+                        if (key != null)
                         {
-                            key = Registry.LocalMachine.CreateSubKey(path);
+                            key.Close();
                         }
+                        key = Registry.LocalMachine.CreateSubKey(path);
                         if (key == null)
                         {
                             Logger.Trace("Unable to create the registry key " + path);
@@ -424,7 +425,7 @@ namespace CalraLix
                                 string ss = s.Trim();
                                 if (!string.IsNullOrEmpty(ss) && !ss.StartsWith("--"))
                                 {
-                                    sScript = sScript == null ? s : sScript + s;
+                                    sScript = sScript == null ? s : sScript + Environment.NewLine + s;
                                     if (sScript.EndsWith(";"))
                                     {
                                         ctx.Database.ExecuteSqlCommand(sScript);
@@ -599,7 +600,11 @@ namespace CalraLix
                 string pv = reader.GetValue("DefaultSyncDate", typeof(string)).ToString();
                 if (!string.IsNullOrEmpty(pv))
                 {
-                    DateTime.TryParse(pv, CultureInfo.InvariantCulture, DateTimeStyles.None, out result);
+                    DateTime parsed;
+                    if (DateTime.TryParse(pv, CultureInfo.InvariantCulture, DateTimeStyles.None, out parsed))
+                    {
+                        result = parsed;
+                    }
                 }
             }
             catch (Exception) { }

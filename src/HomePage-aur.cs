@@ -209,6 +209,7 @@ namespace CalraLix
                     var t1 = DateTime.Now;
                     string res = await client.GetNodePatientsByIdsAsync(App.AppID, App.DevID, App.CurrentUser.Username,
                         App.CurrentUser.Credentials, DateTime.Now.ToUniversalTime(), ids);
+                    client.Close();
 
                     var responseTime = DateTime.Now.Subtract(t1);
 
@@ -226,7 +227,7 @@ namespace CalraLix
                             App.Logger.Info("{0} patient record(s) parsed", content.Patients.Length);
                             var savePatientsResult = SavePatientsNew(content, false, new SyncResult());
                             // The success flag comes from SavePatientsNew; an exception instead
-                            // goes to the catch and leaves bSuccess true.
+                            // goes to the catch, which clears it.
                             bSuccess = savePatientsResult.Success;
                         }
                     });
@@ -243,6 +244,7 @@ namespace CalraLix
             }
             catch (Exception ex)
             {
+                bSuccess = false;
                 App.Logger.Trace(ex, "Error sending GetNodePatientsByIdsAsync request.");
                 MessageDialog.Error("Error", "An error occured while synchronizing with the MiME server", ex.ToString(), MessageDialogButtons.OK);
             }

@@ -54,6 +54,7 @@ namespace CalraLix
 						sid.ToUniversalTime()
 					);
 
+					client.Close();
 					TimeSpan delta = System.DateTime.Now.Subtract(start);
 					App.Logger.Trace("Response time: " + delta.ToString("mm\\:ss"));
 
@@ -187,6 +188,7 @@ namespace CalraLix
 								App.CurrentUser.Credentials,
 								sid.ToUniversalTime()
 							);
+							client.Close();
 
 							TimeSpan delta = System.DateTime.Now.Subtract(start);
 							App.Logger.Trace("Response time: " + delta.ToString("mm\\:ss"));
@@ -253,6 +255,7 @@ namespace CalraLix
 								sid.ToUniversalTime(),
 								json
 							);
+							client.Close();
 						
 							TimeSpan delta = System.DateTime.Now.Subtract(start);
 							App.Logger.Trace("Response time: " + delta.ToString("mm\\:ss"));

@@ -190,7 +190,7 @@ namespace CalraLix
 											App.CurrentUser.Username,
 											App.CurrentUser.Credentials,
 											App.CurrentUser.Signature,
-											"signature_" + App.CurrentUser.ID + "_" + DateTime.Now.ToString("yyyyMMddhhmmss") + ".png");
+											"signature_" + App.CurrentUser.ID + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
 
 										App.Logger.Trace("Server response: " + nurseImageResponse.UploadNurseImageResult);
 
@@ -216,6 +216,7 @@ namespace CalraLix
 								}
 							}
 						} // foreach (var p in patients)						
+						proxy.Close();
 					} // using (AURContext db = new AURContext())
 				}
 				catch (FaultException e)

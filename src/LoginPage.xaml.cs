@@ -28,7 +28,11 @@ namespace CalraLix
             InitializeComponent();
 
             this.labelError.Visibility = System.Windows.Visibility.Hidden;
-            AcceptedEvent = EventManager.RegisterRoutedEvent("Accepted", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(LoginPage));
+            // A routed event name can be registered only once per owner type.
+            if (AcceptedEvent == null)
+            {
+                AcceptedEvent = EventManager.RegisterRoutedEvent("Accepted", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(LoginPage));
+            }
         }
 
         public override async Task<bool> OnAfterActivate()
@@ -47,11 +51,10 @@ namespace CalraLix
             this.labelError.Visibility = System.Windows.Visibility.Hidden;
             try
             {
-                string pass = this.textPassword.Password;
                 string hash = Hash(this.textPassword.Password);
                 using (var context = new AURContext())
                 {
-                    User user = context.Users.Where(u => (u.Username.ToLower() == this.textUsername.Text.ToLower()) && (u.Credentials == pass || u.Credentials.ToLower() == hash)).FirstOrDefault();
+                    User user = context.Users.Where(u => (u.Username.ToLower() == this.textUsername.Text.ToLower()) && (u.Credentials.ToLower() == hash)).FirstOrDefault();
                     if (user != null)
                     {
                         if (!user.Active)
@@ -71,6 +74,12 @@ namespace CalraLix
                                 App.CurrentProject = project;
                                 App.Logger.Info(String.Format("Current project: \"{0}\"", project.Name));
                                 this.RaiseEvent(new RoutedEventArgs(AcceptedEvent));
+                            }
+                            else
+                            {
+                                App.Logger.Info("The user's project is not found");
+                                this.labelError.Content = "The user's project is not found";
+                                this.labelError.Visibility = System.Windows.Visibility.Visible;
                             }
                         }
                     }

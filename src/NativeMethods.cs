@@ -30,8 +30,9 @@ namespace CalraLix
             }
             // Flags of 0 request the default behaviour. The result code is not checked.
             int res = SHOpenFolderAndSelectItems(dir, (uint)files.Length, files, 0);
-            ReleaseComObject(dir);
-            ReleaseComObject(files);
+            // The item lists are shell allocations, freed with the COM task allocator.
+            Marshal.FreeCoTaskMem(dir);
+            Array.ForEach(files, Marshal.FreeCoTaskMem);
         }
 
         static void ReleaseComObject(params object[] comObjs)

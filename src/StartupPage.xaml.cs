@@ -23,13 +23,16 @@ namespace CalraLix
             InitializeComponent();
             ShowError(false);
 
-            // Create a routed event for a custom event type.
-            AcceptedEvent =
-                EventManager.RegisterRoutedEvent(
-                    "Accepted", 
-                    RoutingStrategy.Bubble, 
-                    typeof(RoutedEventHandler), 
-                    typeof(StartupPage));
+            // Create a routed event for a custom event type, once per owner type.
+            if (AcceptedEvent == null)
+            {
+                AcceptedEvent =
+                    EventManager.RegisterRoutedEvent(
+                        "Accepted", 
+                        RoutingStrategy.Bubble, 
+                        typeof(RoutedEventHandler), 
+                        typeof(StartupPage));
+            }
         }
 
         #endregion
@@ -68,6 +71,7 @@ namespace CalraLix
 
                         MimeServiceSoapClient client = MimeClientFactory.Create();
                         string response = client.AuthenticationRequest(App.AppID, App.DevID, DateTime.Now, App.Version);
+                        client.Close();
                         App.Logger.Trace("Server response: " + response);
                         using (var stream = new MemoryStream(Encoding.Unicode.GetBytes(response)))
                         {
@@ -141,6 +145,7 @@ namespace CalraLix
                 App.Logger.Info("Sending User Setup request...");
                 MimeServiceSoapClient client = MimeClientFactory.Create();
                 string response = client.UserSetup(App.AppID, App.DevID, string.Empty, string.Empty, DateTime.Now);
+                client.Close();
                 App.Logger.Trace("Server response: " + response);
                 using (var stream = new MemoryStream(Encoding.Unicode.GetBytes(response)))
                 {
