@@ -274,7 +274,7 @@ namespace CalraLix
 
             // The nurse's ink is rendered to PNG. It also replaces the user's cached signature, so
             // the next patient shows it as the canvas background.
-            if (signature.ActualWidth > 0 || signature.ActualHeight > 0)
+            if (signature.ActualWidth > 0 && signature.ActualHeight > 0)
             {
                 RenderTargetBitmap rtb = new RenderTargetBitmap((int)signature.ActualWidth, (int)signature.ActualHeight, 96d, 96d, PixelFormats.Default);
                 rtb.Render(signature);
@@ -348,6 +348,8 @@ namespace CalraLix
             App.Logger.Trace("Consent accepted");
             try
             {
+                // Consent is for a full AUR, even after a failed contact-only save.
+                aur.NonAUR = false;
                 aur.Email = consent.textEmail.Text;
                 // The care programme is recorded only when an email address was given.
                 aur.CareProgram = string.IsNullOrEmpty(aur.Email) ? false : (consent.checkCareProgram.IsChecked ?? false);
@@ -619,6 +621,8 @@ namespace CalraLix
                         filepath = await GeneratePDF();
                         if (string.IsNullOrEmpty(filepath))
                         {
+                            this.buttonConsent.IsEnabled = true;
+                            this.buttonContact.IsEnabled = true;
                             MessageDialog.Warning("Warning", "The AUR form is not completed. An error occured while generating the AUR pdf form.", "", MessageDialogButtons.OK);
                             RaiseEvent(new RoutedEventArgs(AURFailedEvent));
                         }
@@ -637,10 +641,10 @@ namespace CalraLix
                         {
                             // This uses the same exclusion rule as ReadAUR, so the stored count
                             // matches the number printed on the form. AddOrUpdate writes
-                            // CountTotal as the new day total.
+                            // CountTotal as the new total of the review day.
                             if (aur.LocationID != null && aur.LocationID > 0 && !aur.Location.Equals("Patients Home", StringComparison.OrdinalIgnoreCase))
                             {
-                                db.AURLocationHistories.AddOrUpdate(new AURLocationHistory { LocationID = (long)aur.LocationID, Date = DateTime.Today, Count = aur.CountTotal });
+                                db.AURLocationHistories.AddOrUpdate(new AURLocationHistory { LocationID = (long)aur.LocationID, Date = aur.ReviewDate.Date, Count = aur.CountTotal });
                             }
                             // The new nurse signature is persisted only when strokes were
                             // collected this session.
@@ -817,7 +821,7 @@ namespace CalraLix
 
                     // Files are named AUR_<patient ID>_<timestamp>.PDF in the configured PDF
                     // folder.
-                    filepath = System.IO.Path.Combine(App.PdfPath, "AUR_" + p.ID.ToString() + "_" + DateTime.Now.ToString("yyyyMMddhhmmss") + ".PDF");
+                    filepath = System.IO.Path.Combine(App.PdfPath, "AUR_" + p.ID.ToString() + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".PDF");
 
                     using (FileStream fs = File.Create(filepath))
                     {
@@ -828,6 +832,7 @@ namespace CalraLix
             }
             catch (Exception ex)
             {
+                filepath = "";
                 App.Logger.Trace(ex, "Error generating AUR pdf");
                 MessageDialog.Error("Error", "An error occured while generating the AUR pdf form.", ex.ToString(), MessageDialogButtons.OK);
             }

@@ -418,7 +418,7 @@ namespace CalraLix
             // The signature is only rendered once the canvas has a laid-out size;
             // RenderTargetBitmap needs a non-zero size. Either dimension being positive is enough
             // to enter here.
-            if (this.signature.ActualWidth > 0 || this.signature.ActualHeight > 0)
+            if (this.signature.ActualWidth > 0 && this.signature.ActualHeight > 0)
             {
                 var bmp = new System.Windows.Media.Imaging.RenderTargetBitmap(
                     (int)this.signature.ActualWidth,
@@ -511,7 +511,9 @@ namespace CalraLix
 
             try
             {
-                // get the consent info from the dialog
+                // get the consent info from the dialog; consent is for a full AUR, even after a
+                // failed contact-only save
+                this.aur.NonAUR = false;
                 this.aur.Email = this.consent.textEmail.Text;
                 // The care programme is only recorded when an email address was given.
                 this.aur.CareProgram = !string.IsNullOrEmpty(this.aur.Email) ? (this.consent.checkCareProgram.IsChecked ?? false) : false;
@@ -861,9 +863,11 @@ namespace CalraLix
                     m.Description = "Generating AUR...";
                     filepath = await GeneratePDF();
                     // If the PDF fails, the branch below is skipped and nothing is saved to the
-                    // database. Note that the buttons stay disabled in this case.
+                    // database; the buttons come back so the user can try again.
                     if (string.IsNullOrEmpty(filepath))
                     {
+                        this.buttonConsent.IsEnabled = true;
+                        this.buttonContact.IsEnabled = true;
                         MessageDialog.Warning("Warning", "The AUR form is not completed. An error occured while generating the AUR pdf form.");
                         this.RaiseEvent(new RoutedEventArgs(AURFailedEvent));
                     }
@@ -881,10 +885,9 @@ namespace CalraLix
                         if (aur.LocationID is long nLoc && nLoc > 0 && !aur.Location.Equals("Patients Home", StringComparison.OrdinalIgnoreCase))
                         {
                             // The history row for the location and day stores the running count,
-                            // so the next review there that day adds to it. It is dated today
-                            // rather than the review date, while ReadAUR looks it up by the review
-                            // date.
-                            context.AURLocationHistories.AddOrUpdate(new AURLocationHistory { LocationID = aur.LocationID.Value, Date = DateTime.Today, Count = aur.CountTotal });
+                            // so the next review there that day adds to it. It is dated by the
+                            // review date, by which ReadAUR looks it up.
+                            context.AURLocationHistories.AddOrUpdate(new AURLocationHistory { LocationID = aur.LocationID.Value, Date = aur.ReviewDate.Date, Count = aur.CountTotal });
                         }
 
 
@@ -1059,10 +1062,9 @@ namespace CalraLix
                         }
                     }
 
-                    // The file is named from the patient ID plus a timestamp. "hh" is the 12-hour
-                    // clock, so 09:00 and 21:00 on the same day at the same minute and second give
-                    // the same name, and File.Create overwrites an existing file.
-                    filepath = System.IO.Path.Combine(App.PdfPath, "AUR_" + this.p.ID + "_" + DateTime.Now.ToString("yyyyMMddhhmmss") + ".PDF");
+                    // The file is named from the patient ID plus a timestamp on the 24-hour
+                    // clock.
+                    filepath = System.IO.Path.Combine(App.PdfPath, "AUR_" + this.p.ID + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".PDF");
                     using (var fs = System.IO.File.Create(filepath))
                     {
                         fs.Write(bytes, 0, bytes.Length);
@@ -1072,6 +1074,7 @@ namespace CalraLix
             }
             catch (Exception ex)
             {
+                filepath = "";
                 App.Logger.Trace(ex, "Error generating AUR pdf");
                 MessageDialog.Error("Error", "An error occured while generating the AUR pdf form.", ex.ToString());
             }

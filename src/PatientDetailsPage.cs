@@ -7,9 +7,9 @@ namespace CalraLix
     {
         public PatientDetailsPage()
         {
-            // Registers only when CreateAURPage owns no routed events, so the event is not
-            // registered twice; a second registration with the same name and owner throws.
-            if (EventManager.GetRoutedEventsForOwner(typeof(CreateAURPage)) == null)
+            // Registers only on the first page, so the event is not registered twice; a second
+            // registration with the same name and owner throws.
+            if (DoctorUpdatedEvent == null)
             {
                 DoctorUpdatedEvent = EventManager.RegisterRoutedEvent("DoctorUpdated", RoutingStrategy.Bubble, typeof(FlaggedEventHandler), typeof(PatientDetailsPage));
             }

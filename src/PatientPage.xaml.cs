@@ -34,8 +34,12 @@ namespace CalraLix
         public PatientPage()
         {
             InitializeComponent();
-            GoBackEvent = EventManager.RegisterRoutedEvent("GoBack", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(PatientPage));
-            AURCreatedEvent = EventManager.RegisterRoutedEvent("AURCreated", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(PatientPage));
+            // A routed event name can be registered only once per owner type.
+            if (GoBackEvent == null)
+            {
+                GoBackEvent = EventManager.RegisterRoutedEvent("GoBack", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(PatientPage));
+                AURCreatedEvent = EventManager.RegisterRoutedEvent("AURCreated", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(PatientPage));
+            }
 
             webClient.DownloadFileCompleted += new AsyncCompletedEventHandler(webClient_DownloadFileCompleted);            
 
@@ -213,7 +217,7 @@ namespace CalraLix
                             Note n = p.Notes.OrderByDescending(x => x.Date).First();
                             // Line breaks are flattened so the single-line label can trim with an
                             // ellipsis.
-                            string plainText = Regex.Replace(n.Text, @"\r\n?|\n", " ");
+                            string plainText = Regex.Replace(n.Text ?? "", @"\r\n?|\n", " ");
 
                             labelLastContact.Text = (n.Date == null ? "" : n.Date.Value.ToString(@"dd\/MM\/yyyy")) + ": [" + n.Nurse + "] " + plainText;
                         }
@@ -423,9 +427,11 @@ namespace CalraLix
                             App.Logger.Trace("Starting download: {0}", url.ToString());
 
                             // The local path is passed as user state so the completion handler
-                            // knows which file to open. Downloads share one WebClient, so the
-                            // handler runs for each finished file.
-                            webClient.DownloadFileAsync(url, localFile, localFile);
+                            // knows which file to open. A WebClient runs one download at a time,
+                            // so each download gets its own, with the same handler.
+                            WebClient download = new WebClient();
+                            download.DownloadFileCompleted += new AsyncCompletedEventHandler(webClient_DownloadFileCompleted);
+                            download.DownloadFileAsync(url, localFile, localFile);
 
                             // This returns at once, and the file opens later from the completion
                             // handler.

@@ -129,7 +129,7 @@ namespace CalraLix
             buttonSave.Content = "Uploading...";
             // Rendering needs a non-zero canvas size, so nothing is saved until the canvas has
             // been laid out.
-            if ((signature.ActualWidth > 0) || (signature.ActualHeight > 0))
+            if ((signature.ActualWidth > 0) && (signature.ActualHeight > 0))
             {
                 // Save locally
                 using (AURContext entities = new AURContext())
@@ -171,7 +171,8 @@ namespace CalraLix
                                 App.CurrentUser.Username,
                                 App.CurrentUser.Credentials,
                                 App.CurrentUser.Signature,
-                                "signature_" + App.CurrentUser.ID + "_" + DateTime.Now.ToString("yyyyMMddhhmmss") + ".png");
+                                "signature_" + App.CurrentUser.ID + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
+                            mimeService.Close();
                             App.Logger.Trace("Server response: " + response.UploadNurseImageResult);
 
                             this.Cursor = Cursors.Arrow;
