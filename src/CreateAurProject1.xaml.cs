@@ -639,6 +639,7 @@ namespace CalraLix
                         progress.Description = "Updating patient data...";
                         using (var db = new AURContext())
                         {
+                            DbContextTransaction transaction = null;
                             // This uses the same exclusion rule as ReadAUR, so the stored count
                             // matches the number printed on the form. AddOrUpdate writes
                             // CountTotal as the new total of the review day.
@@ -691,6 +692,9 @@ namespace CalraLix
                                         }
                                         else
                                         {
+                                            // The new practice is saved at once for its ID, in a
+                                            // transaction that the last save commits.
+                                            transaction = db.Database.BeginTransaction();
                                             var practice = db.Practices.Add(p.Practice);
                                             db.SaveChanges();
                                             patient.PracticeID = practice.ID;
@@ -728,6 +732,10 @@ namespace CalraLix
                             }
 
                             db.SaveChanges();
+                            if (transaction != null)
+                            {
+                                transaction.Commit();
+                            }
                             App.Logger.Info("AUR saved");
                         }
                         if (!string.IsNullOrEmpty(filepath))

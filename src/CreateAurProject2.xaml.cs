@@ -881,6 +881,7 @@ namespace CalraLix
                 {
                     using (var context = new AURContext())
                     {
+                        System.Data.Entity.DbContextTransaction transaction = null;
                         // save location history
                         if (aur.LocationID is long nLoc && nLoc > 0 && !aur.Location.Equals("Patients Home", StringComparison.OrdinalIgnoreCase))
                         {
@@ -935,7 +936,8 @@ namespace CalraLix
                                 {
                                     // A practice with ID 0 is new. It is saved at once so its
                                     // generated ID can be linked to the patient in the same
-                                    // context.
+                                    // context, in a transaction that the last save commits.
+                                    transaction = context.Database.BeginTransaction();
                                     Practice newPractice = context.Practices.Add(p.Practice);
                                     context.SaveChanges();
                                     patient.PracticeID = newPractice.ID;
@@ -972,9 +974,13 @@ namespace CalraLix
                         }
 
                         // One SaveChanges covers the history, signature, patient, notes and the
-                        // AUR, so they are committed together, apart from a new practice, which is
-                        // committed earlier.
+                        // AUR, so they are committed together, with a new practice saved earlier
+                        // in the same transaction.
                         context.SaveChanges();
+                        if (transaction != null)
+                        {
+                            transaction.Commit();
+                        }
                         App.Logger.Info("AUR saved");
                     }
 
