@@ -395,8 +395,8 @@ namespace CalraLix
             this.aur.ConversionOfProduct = this.radioProduct31.IsChecked == true ? false : (this.radioProduct30.IsChecked == true ? true : (bool?)null);
             this.aur.ConversionOfDelivery = this.radioProduct41.IsChecked == true ? false : (this.radioProduct40.IsChecked == true ? true : (bool?)null);
 
-            // CountThis and CountTotal start at 1 for this review and add today's stored count for
-            // the same location, so the third review at one clinic on a day stores 3.
+            // CountThis and CountTotal start at 1 for this review and add the review day's stored
+            // count for the same location, so the third review at one clinic on a day stores 3.
             this.aur.CountThis = 1;
             this.aur.CountTotal = 1;
             // Home visits are never counted in the location history, and a missing or zero
@@ -416,8 +416,7 @@ namespace CalraLix
             }
 
             // The signature is only rendered once the canvas has a laid-out size;
-            // RenderTargetBitmap needs a non-zero size. Either dimension being positive is enough
-            // to enter here.
+            // RenderTargetBitmap needs both dimensions positive.
             if (this.signature.ActualWidth > 0 && this.signature.ActualHeight > 0)
             {
                 var bmp = new System.Windows.Media.Imaging.RenderTargetBitmap(
