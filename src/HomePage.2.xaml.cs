@@ -54,8 +54,8 @@ namespace CalraLix
 						sid.ToUniversalTime()
 					);
 
-					client.Close();
 					TimeSpan delta = System.DateTime.Now.Subtract(start);
+					client.Close();
 					App.Logger.Trace("Response time: " + delta.ToString("mm\\:ss"));
 
 					App.Logger.Trace("Server response: " + res);
@@ -188,9 +188,9 @@ namespace CalraLix
 								App.CurrentUser.Credentials,
 								sid.ToUniversalTime()
 							);
-							client.Close();
 
 							TimeSpan delta = System.DateTime.Now.Subtract(start);
+							client.Close();
 							App.Logger.Trace("Response time: " + delta.ToString("mm\\:ss"));
 
 							// Only the first 1024 characters are logged to keep large replies out
@@ -255,9 +255,9 @@ namespace CalraLix
 								sid.ToUniversalTime(),
 								json
 							);
-							client.Close();
 						
 							TimeSpan delta = System.DateTime.Now.Subtract(start);
+							client.Close();
 							App.Logger.Trace("Response time: " + delta.ToString("mm\\:ss"));
 
 							App.Logger.Trace("Server response ({0} bytes total, first 1024 characters): {1}", res.Length, res.Length > 1024 ? res.Substring(0, 1024) : res);

@@ -35,16 +35,5 @@ namespace CalraLix
             Array.ForEach(files, Marshal.FreeCoTaskMem);
         }
 
-        static void ReleaseComObject(params object[] comObjs)
-        {
-            foreach (var comObj in comObjs)
-            {
-                if (comObj != null && Marshal.IsComObject(comObj))
-                {
-                    Marshal.ReleaseComObject(comObj);
-                }
-            }
-        }
-
     }
 }

@@ -29,7 +29,6 @@ namespace CalraLix
 
         private PatientDetailsPage pageDetails;
         private CreateAURPage pageAUR;
-        private WebClient webClient = new WebClient();
        
         public PatientPage()
         {
@@ -40,8 +39,6 @@ namespace CalraLix
                 GoBackEvent = EventManager.RegisterRoutedEvent("GoBack", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(PatientPage));
                 AURCreatedEvent = EventManager.RegisterRoutedEvent("AURCreated", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(PatientPage));
             }
-
-            webClient.DownloadFileCompleted += new AsyncCompletedEventHandler(webClient_DownloadFileCompleted);            
 
             this.DataContext = App.ViewModel;
 
