@@ -15,7 +15,7 @@ namespace CalraLix
     {
     	#region Project ID Recalculation
 
-    	async Task Recalculate_2()
+    	async Task RecalculateProject2()
     	{
     		int
     			iCount21 = 0,
@@ -182,7 +182,7 @@ namespace CalraLix
     		{
     			// Failures are only traced, not rethrown, so Recalculate completes normally and
     			// the stored statistics keep their previous values.
-    			App.Logger.Trace(ex, "PageHome.Recalculate_2");
+    			App.Logger.Trace(ex, "PageHome.RecalculateProject2");
     		}
     	}
 
@@ -192,8 +192,8 @@ namespace CalraLix
     		if (App.CurrentUser != null)
     		{
     			if (App.CurrentUser.ProjectID == 2)
-    				await Recalculate_2();
-    			else await Recalculate_1();
+    				await RecalculateProject2();
+    			else await RecalculateProject1();
     		}
     	}
 

@@ -15,7 +15,7 @@ namespace CalraLix
     /// </summary>
     public partial class HomePage : AURPage
     {
-        // Value rows of project 1's figures, as Recalculate_1 stores them.
+        // Value rows of project 1's figures, as RecalculateProject1 stores them.
         private const long COUNT_ALL = 1;
         private const long COUNT_UPDATED = 3;
         private const long COUNT_CREATED_HERE = 4;
@@ -26,7 +26,7 @@ namespace CalraLix
         /// blocks. The statistics are read from rows 1 to 9 of the Value table; a missing row
         /// leaves its count at 0. Any exception is logged and the texts keep their previous values.
         /// </summary>
-        private async Task Refresh_1()
+        private async Task RefreshProject1()
         {
             labelWelcome.Text = "Welcome, " + App.CurrentUser.FullName;
             try
@@ -90,15 +90,15 @@ namespace CalraLix
             }
             catch (Exception ex)
             {
-                App.Logger.Trace(ex, "PageHome.Refresh_1");
+                App.Logger.Trace(ex, "PageHome.RefreshProject1");
             }
         }
 
         /// <summary>
-        /// Same as Refresh_1 with the statistic IDs written as literals (21, 23, 24, 25) and
-        /// Bladder &amp; Bowel wording.
+        /// Same as RefreshProject1 with the statistic IDs written as literals (21, 23, 24, 25)
+        /// and Bladder &amp; Bowel wording.
         /// </summary>
-        private async Task Refresh_2()
+        private async Task RefreshProject2()
         {
             labelWelcome.Text = "Welcome, " + App.CurrentUser.FullName;
             try
@@ -152,7 +152,7 @@ namespace CalraLix
             }
             catch (Exception ex)
             {
-                App.Logger.Trace(ex, "PageHome.Refresh_2");
+                App.Logger.Trace(ex, "PageHome.RefreshProject2");
             }
         }
 

@@ -76,8 +76,8 @@ namespace CalraLix
             {
                 await Recalculate();
                 if (App.CurrentUser.ProjectID == 2)
-                    await Refresh_2();
-                else await Refresh_1();
+                    await RefreshProject2();
+                else await RefreshProject1();
             }
         }
 
@@ -100,18 +100,18 @@ namespace CalraLix
             // previous values.
             if (App.CurrentUser != null)
             {
-                // Users in project 2 go to Recalculate_2. Every other project, including 1, goes
-                // to Recalculate_1.
+                // Users in project 2 go to RecalculateProject2. Every other project, including 1,
+                // goes to RecalculateProject1.
                 if (App.CurrentUser.ProjectID != 2)
-                    await Recalculate_1();
+                    await RecalculateProject1();
                 else
                 {
-                    await Recalculate_2();
+                    await RecalculateProject2();
                 }
             }
         }
 
-        private async Task Recalculate_1()
+        private async Task RecalculateProject1()
         {
             try
             {
@@ -196,10 +196,10 @@ namespace CalraLix
                 using (var ctx = new AURContext())
                 {
                     var statisticValues = new[] {
-                        new Value() { ID = 1, IntValue = iCount1 },
-                        new Value() { ID = 3, IntValue = iCount3 },
-                        new Value() { ID = 4, IntValue = iCount4 },
-                        new Value() { ID = 5, IntValue = iCount5 },
+                        new Value() { ID = COUNT_ALL, IntValue = iCount1 },
+                        new Value() { ID = COUNT_UPDATED, IntValue = iCount3 },
+                        new Value() { ID = COUNT_CREATED_HERE, IntValue = iCount4 },
+                        new Value() { ID = COUNT_SYNCED_WITH, IntValue = iCount5 },
                     };
                     ctx.Value.AddOrUpdate(statisticValues);
                     ctx.SaveChanges();
@@ -209,7 +209,7 @@ namespace CalraLix
             }
             catch (Exception Ex)
             {
-                App.Logger.Trace(Ex, "PageHome.Recalculate_1");
+                App.Logger.Trace(Ex, "PageHome.RecalculateProject1");
             }
         }
 
