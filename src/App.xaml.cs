@@ -61,7 +61,7 @@ namespace CalraLix
             get { return Path.Combine(AppDataPath, "pdf"); }
         }
 
-        public static string PfdBaseUrl
+        public static string PdfBaseUrl
         {
             get
             {
@@ -365,7 +365,7 @@ namespace CalraLix
                         Logger.Info(string.Format("Local database: schema version {0}", version));
 
                         int ver = 20;
-                        DateTime tvl = DateTime.Now;
+                        DateTime upgradeStart = DateTime.Now;
                         for (int i = 0; !string.IsNullOrEmpty(queries[i]); ++i)
                         {
                             if (ver > version)
@@ -388,8 +388,8 @@ namespace CalraLix
                                 if (ver > version)
                                 {
                                     ctx.Database.ExecuteSqlCommand("INSERT OR REPLACE INTO SystemInfo(ID, SchemaVersion) VALUES (1, @p0)", ver);
-                                    Logger.Info(string.Format("Local database: schema was upgraded to version {0} successfully in {1:mm\\:ss\\:fff}", ver, DateTime.Now.Subtract(tvl)));
-                                    tvl = DateTime.Now;
+                                    Logger.Info(string.Format("Local database: schema was upgraded to version {0} successfully in {1:mm\\:ss\\:fff}", ver, DateTime.Now.Subtract(upgradeStart)));
+                                    upgradeStart = DateTime.Now;
                                 }
                                 ++ver;
                                 ++i;

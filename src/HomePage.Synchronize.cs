@@ -220,10 +220,10 @@ namespace CalraLix
                         // The response is encoded as UTF-16 because Encoding.Unicode is used, and
                         // DataContractJsonSerializer detects that encoding when reading the
                         // stream.
-                        using (var stream1 = new MemoryStream(Encoding.Unicode.GetBytes(res)))
+                        using (var stream = new MemoryStream(Encoding.Unicode.GetBytes(res)))
                         {
                             DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(GetNodePatientsResponse));
-                            var content = (GetNodePatientsResponse)serializer.ReadObject(stream1);
+                            var content = (GetNodePatientsResponse)serializer.ReadObject(stream);
                             App.Logger.Info("{0} patient record(s) parsed", content.Patients.Length);
                             var savePatientsResult = SavePatientsNew(content, false, new SyncResult());
                             // The success flag comes from SavePatientsNew; an exception instead
@@ -272,7 +272,7 @@ namespace CalraLix
                 buttonSync.IsEnabled = false;
                 buttonSync.Content = "Synchronising...";
                 RaiseEvent(new RoutedEventArgs(SyncStartedEvent));
-                int count = await SynchronizeAsync();
+                int count = await UploadPatientsAsync();
                 RaiseEvent(new RoutedEventArgs(SyncUploadedEvent));
                 {
                     #region Download

@@ -21,7 +21,7 @@ namespace CalraLix
 	public partial class HomePage : AURPage
 	{
 	
-		private async Task<int> SynchronizeAsync()
+		private async Task<int> UploadPatientsAsync()
 		{
 			if (App.Current.IsOnline)
 			{

@@ -104,7 +104,7 @@ namespace CalraLix
                 }
             }
 
-            return await go();
+            return await BaseOnBeforeDeactivate();
         }
 
 
@@ -261,7 +261,7 @@ namespace CalraLix
             this.tab1.SelectedIndex = 0;
         }
 
-        private Task<bool> go()
+        private Task<bool> BaseOnBeforeDeactivate()
         {
             // This calls the base class check, after the child page has agreed.
             return base.OnBeforeDeactivate();
@@ -419,7 +419,7 @@ namespace CalraLix
                     {
                         try
                         {
-                            Uri url = new Uri(App.PfdBaseUrl + n.File);
+                            Uri url = new Uri(App.PdfBaseUrl + n.File);
 
                             App.Logger.Trace("Starting download: {0}", url.ToString());
 

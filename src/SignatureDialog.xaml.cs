@@ -210,10 +210,10 @@ namespace CalraLix
                                 "An error occurred while connecting to the MiME server." + Environment.NewLine + "The application will continue in offline mode.",
                                 serviceError.ToString(), MessageDialogButtons.OK);
                         }
-                        catch (Exception innerException)
+                        catch (Exception ex)
                         {
-                            App.Logger.Trace(innerException, "Error sending UploadNurseImage request");
-                            MessageDialog.Error("Error", "An error occured while synchronizing with the MiME server", innerException.ToString(), MessageDialogButtons.OK);
+                            App.Logger.Trace(ex, "Error sending UploadNurseImage request");
+                            MessageDialog.Error("Error", "An error occured while synchronizing with the MiME server", ex.ToString(), MessageDialogButtons.OK);
                         }
                     }
                 }
