@@ -51,7 +51,7 @@ namespace CalraLix
                 {
                     // With no project selected, callers still get an ID of 1 rather than 0 or an
                     // exception.
-                    return (long)1;
+                    return 1;
                 }
             }
         }

@@ -142,8 +142,7 @@ namespace CalraLix
                         // A frozen bitmap can be used from threads other than the one that created
                         // it.
                         f.Freeze(); // make it cross thread
-                        BitmapSource bs = d.Frames.First();
-                        imageReviewerSign.Source = bs;
+                        imageReviewerSign.Source = f;
                     }
                 }
             }

@@ -186,8 +186,7 @@ namespace CalraLix
 					{
 						BitmapFrame firstFrame = decoder.Frames.First();
 						firstFrame.Freeze();
-						BitmapSource bmp = decoder.Frames.First();
-						imageReviewerSign.Source = bmp;
+						imageReviewerSign.Source = firstFrame;
 					}
 				}
 

@@ -36,7 +36,7 @@ namespace CalraLix
                 var res = await MessageDialog.WarningAsync("Warning",
                     "You are about to leave the AUR form without saving it, press \"OK\" to leave, or \"Cancel\" to return to the AUR",
                     "", MessageDialogButtons.OkCancel);
-                return ((int)MessageDialogResult.OK) == (int)res;
+                return MessageDialogResult.OK == res;
             }
             else
             {
@@ -949,7 +949,7 @@ namespace CalraLix
                         var notes = p.Notes.Where(x => x.Modified != null && !string.IsNullOrEmpty(x.Text)).ToArray();
                         if (notes.Length > 0)
                         {
-                            context.Notes.AddOrUpdate(x => (object)x.ID, notes);
+                            context.Notes.AddOrUpdate(x => x.ID, notes);
                         }
 
                         // A copy of the review is stored as an AUR row, so aur itself is never

@@ -44,7 +44,7 @@ namespace CalraLix
                 {
                     // The query runs on a worker thread so the UI thread is not blocked; the
                     // counters are captured by the lambda and are only read after the await.
-                    var task = Task.Factory.StartNew(() =>
+                    await Task.Factory.StartNew(() =>
                     {
                         using (AURContext context = new AURContext())
                         {
@@ -63,8 +63,6 @@ namespace CalraLix
                             has_values = dict.Count > 0;
                         }
                     });
-
-					await task;
 
                     if (!has_values)
                     {
@@ -111,7 +109,7 @@ namespace CalraLix
                 bool has_values = false;
                 for (int i = 0; i < 2 && !has_values; i++)
                 {
-                    var task = Task.Factory.StartNew(() =>
+                    await Task.Factory.StartNew(() =>
                     {
                         using (AURContext context = new AURContext())
                         {
@@ -126,8 +124,6 @@ namespace CalraLix
                             has_values = dict.Count > 0;
                         }
                     });
-
-					await task;
 
                     if (!has_values)
                     {
@@ -225,10 +221,9 @@ namespace CalraLix
                             DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(GetNodePatientsResponse));
                             var content = (GetNodePatientsResponse)serializer.ReadObject(stream);
                             App.Logger.Info("{0} patient record(s) parsed", content.Patients.Length);
-                            var savePatientsResult = SavePatientsNew(content, false, new SyncResult());
                             // The success flag comes from SavePatientsNew; an exception instead
                             // goes to the catch, which clears it.
-                            bSuccess = savePatientsResult.Success;
+                            bSuccess = SavePatientsNew(content, false, new SyncResult()).Success;
                         }
                     });
 
@@ -272,7 +267,7 @@ namespace CalraLix
                 buttonSync.IsEnabled = false;
                 buttonSync.Content = "Synchronising...";
                 RaiseEvent(new RoutedEventArgs(SyncStartedEvent));
-                int count = await UploadPatientsAsync();
+                await UploadPatientsAsync();
                 RaiseEvent(new RoutedEventArgs(SyncUploadedEvent));
                 {
                     #region Download

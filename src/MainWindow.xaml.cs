@@ -476,8 +476,7 @@ namespace CalraLix
 
                         App.Logger.Info("Sending TrustLocationSetUp request...");
                         var client = MimeClientFactory.Create();
-                        string sResult = await client.TrustLocationSetUpAsync(App.AppID, App.DevID, App.CurrentUser.Username, App.CurrentUser.Credentials);
-                        string sResponse = sResult;
+                        string sResponse = await client.TrustLocationSetUpAsync(App.AppID, App.DevID, App.CurrentUser.Username, App.CurrentUser.Credentials);
                         // Only the first 1024 characters of the response are logged, to keep the
                         // trace file small.
                         App.Logger.Trace("Server response (first 1024 characters): " + (sResponse.Length > 1024 ? sResponse.Substring(0, 1024) + "..." : sResponse));
@@ -596,8 +595,7 @@ namespace CalraLix
 
                             App.Logger.Info("Sending DownloadNurseImage request...");
                             var client = MimeClientFactory.Create();
-                            string sResult = await client.DownloadNurseImageAsync(App.AppID, App.DevID, App.CurrentUser.Username, App.CurrentUser.Credentials, "");
-                            string sResponse = sResult;
+                            string sResponse = await client.DownloadNurseImageAsync(App.AppID, App.DevID, App.CurrentUser.Username, App.CurrentUser.Credentials, "");
                             App.Logger.Trace("Server response (first 1024 characters): " + (sResponse.Length > 1024 ? sResponse.Substring(0, 1024) + "..." : sResponse));
                             using (MemoryStream mem = new MemoryStream(Encoding.Unicode.GetBytes(sResponse)))
                             {
@@ -1032,7 +1030,6 @@ namespace CalraLix
             if (e.LeftButton != MouseButtonState.Released) return;
             if (sender != this.downSender) return;
 
-            TimeSpan ts = DateTime.Now.Subtract(this.downTime);    
             ModifierKeys mods = System.Windows.Input.Keyboard.Modifiers;
             // Ctrl+Shift+click on the logo or title logs out. A plain click returns to the home
             // page with fresh statistics.
@@ -1063,7 +1060,7 @@ namespace CalraLix
                 bool bDebug = (bool)appSettingsReader.GetValue("Debug", typeof(bool));
                 if (bDebug == true) e.Handled = false;
             }
-            catch (Exception ex) { }
+            catch (Exception) { }
         }
 
         private void ShortLogMenu_Click(object sender, RoutedEventArgs e)
@@ -1235,8 +1232,7 @@ namespace CalraLix
                         var start = DateTime.Now;
                         // Requires a logged-in user, because the username is sent with each
                         // report.
-                        var result = await client.AurErrorReportAsync(App.DevID, App.CurrentUser.Username, report.Description, report.Created, logsJson);
-                        var response = result;
+                        var response = await client.AurErrorReportAsync(App.DevID, App.CurrentUser.Username, report.Description, report.Created, logsJson);
                         var elapsed = DateTime.Now - start;
                         App.Logger.Trace("Response time: {0}", elapsed.ToString(@"mm\:ss"));
                         App.Logger.Trace("Server response (first 1024 characters): {0}", response.Length > 1024 ? response.Substring(0, 1024) : response);
@@ -1318,8 +1314,7 @@ namespace CalraLix
                     App.Logger.Info("Sending AurErrorReport request...");
                     var client = MimeClientFactory.Create();
                     var start = DateTime.Now;
-                    string result = await client.AurErrorReportAsync(App.DevID, App.CurrentUser.Username, dlg.textDescription.Text, DateTime.Now, _reportLogs);
-                    var response = result;
+                    string response = await client.AurErrorReportAsync(App.DevID, App.CurrentUser.Username, dlg.textDescription.Text, DateTime.Now, _reportLogs);
                     var elapsed = DateTime.Now - start;
                     App.Logger.Trace("Response time: " + elapsed.ToString(@"mm\:ss"));
                     App.Logger.Trace("Server response (first 1024 characters): " + (response.Length > 1024 ? response.Substring(0, 1024) : response));

@@ -280,7 +280,7 @@ namespace CalraLix
 
         private void pageAUR_PracticeRequired(object sender, EventArgs e)
         {
-            ((PatientDetailsPage)pageDetails).UpdateDoctor(true);
+            pageDetails.UpdateDoctor(true);
         }
 
         private async void pageAUR_AURCreated(object sender, FlaggedEventArgs e)

@@ -20,8 +20,7 @@ namespace CalraLix
         {
             Icon icon = typeof(SystemIcons).GetProperty(parameter.ToString(), BindingFlags.Public | BindingFlags.Static).GetValue(null, null) as Icon;
             // Int32Rect.Empty uses the whole icon at its natural size.
-            BitmapSource image = Imaging.CreateBitmapSourceFromHIcon(icon.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-            return image;
+            return Imaging.CreateBitmapSourceFromHIcon(icon.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
         }
 
         public object ConvertBack(object value, Type type, object parameter, System.Globalization.CultureInfo culture)
