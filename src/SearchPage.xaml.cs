@@ -54,11 +54,7 @@ namespace CalraLix
         #region Fields
 
         public static RoutedEvent RecordSelectedEvent;
-        /// <summary>
-        /// Stored as object and cast on read; the cast assumes only an ICollectionView is ever
-        /// assigned through the property.
-        /// </summary>
-        private object _SearchResults;
+        private ICollectionView _SearchResults;
 
         #endregion
 
@@ -68,7 +64,7 @@ namespace CalraLix
         {
             get
             {
-                return (ICollectionView)this._SearchResults;
+                return this._SearchResults;
             }
             set
             {
@@ -284,7 +280,7 @@ namespace CalraLix
                 }
 
                 this.SearchResults = CollectionViewSource.GetDefaultView(patients);
-                this.SearchResults.Filter = new Predicate<object>(this.FilterMyPatients1);
+                this.SearchResults.Filter = new Predicate<object>(this.FilterMyPatients);
 
                 this.grid1.ItemsSource = this.SearchResults;
 
@@ -357,7 +353,7 @@ namespace CalraLix
         /// </summary>
         private void checkMe_Changed(object sender, RoutedEventArgs e)
         {
-            if (this.SearchResults != null && this.SearchResults != null)
+            if (this.SearchResults != null)
             {
                 this.SearchResults.Refresh();
             }
@@ -371,19 +367,7 @@ namespace CalraLix
         {
             if (this.checkMe.IsChecked == true)
             {
-                return (((SearchResult)item)).UserID == App.CurrentUser.ID || (((SearchResult)item)).ModifiedUserID == App.CurrentUser.ID;
-            }
-            else
-            {
-                return true;
-            }
-        }
-
-        private bool FilterMyPatients1(object item)
-        {
-            if (this.checkMe.IsChecked == true)
-            {
-                return (((SearchResult)item)).UserID == App.CurrentUser.ID || (((SearchResult)item)).ModifiedUserID == App.CurrentUser.ID;
+                return ((SearchResult)item).UserID == App.CurrentUser.ID || ((SearchResult)item).ModifiedUserID == App.CurrentUser.ID;
             }
             else
             {
