@@ -21,7 +21,7 @@ namespace CalraLix
 	public partial class HomePage : AURPage
 	{
 	
-		private async Task<int> UploadPatientsAsync()
+		private async Task UploadPatientsAsync()
 		{
 			if (App.Current.IsOnline)
 			{
@@ -262,10 +262,6 @@ namespace CalraLix
 						MessageDialogButtons.OK);
 				}
 			} // if (App.Current.IsOnline)
-
-			// Every path returns 0, whether the upload succeeded, failed or was skipped while
-			// offline.
-			return 0;
 		}
 	}
 }

@@ -1007,19 +1007,17 @@ namespace CalraLix
             await this.pageHome.Recalculate();
         }
 
-        private DateTime downTime;
         private object downSender;
 
         /// <summary>
-        /// Records which element was pressed and when, so the release handler can match the press
-        /// to the same element.
+        /// Records which element was pressed, so the release handler can match the press to the
+        /// same element.
         /// </summary>
         private void Logo_MouseDown(object sender, MouseButtonEventArgs e)
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {
                 this.downSender = sender;
-                this.downTime = DateTime.Now;
             }
         }
 
